@@ -92,6 +92,9 @@ namespace EnterpriseDT.Net.FtpServer.Console
 					server.Start();
 				}
 
+#if DEBUG
+				RunDebug(servers);
+#else
 				// Register hander to deal with Ctrl+C by stopping the server cleanly.
 				System.Console.CancelKeyPress += delegate
 				{
@@ -110,6 +113,7 @@ namespace EnterpriseDT.Net.FtpServer.Console
 					// servers there are.
 					prefix = null;
 				}
+#endif
 
 				Environment.ExitCode = 0;
             }
