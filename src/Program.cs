@@ -145,7 +145,7 @@ namespace EnterpriseDT.Net.FtpServer.Console
 				if (key >= ConsoleKey.D1 && key <= ConsoleKey.D9)
 				{
 					// D1..D9 map to indexes 0..8, so key 3 toggles servers[2].
-					TogglerServer(servers, serverRunning, key - ConsoleKey.D1);
+					ToggleServer(servers, serverRunning, key - ConsoleKey.D1);
 				}
 				else if (key == ConsoleKey.Q)
 				{
@@ -167,7 +167,7 @@ namespace EnterpriseDT.Net.FtpServer.Console
 			}
 		}
 
-		private static void TogglerServer(List<Core.Server> servers, Dictionary<int, bool> serverRunning, int index)
+		private static void ToggleServer(List<Core.Server> servers, Dictionary<int, bool> serverRunning, int index)
 		{
 			if (index < servers.Count)
 			{
