@@ -154,14 +154,14 @@ namespace EnterpriseDT.Net.FtpServer.Console
 			} while (running);
 
 			log.Warn("Quitting...");
-			foreach (EnterpriseDT.Net.FtpServer.Core.Server server in servers)
+			foreach (Core.Server server in servers)
 			{
 				server.Stop();
 			}
 			
 			// All servers are stopped before any is joined, so no server waits on another's
 			// shutdown.
-			foreach (EnterpriseDT.Net.FtpServer.Core.Server server in servers)
+			foreach (Core.Server server in servers)
 			{
 				server.Join("");
 			}
