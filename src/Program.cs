@@ -95,7 +95,7 @@ namespace EnterpriseDT.Net.FtpServer.Console
 #if DEBUG
 				RunDebug(servers);
 #else
-				// Register hander to deal with Ctrl+C by stopping the server cleanly.
+				// Register handler to deal with Ctrl+C by stopping the server cleanly.
 				System.Console.CancelKeyPress += delegate
 				{
 					foreach (Core.Server server in servers)
